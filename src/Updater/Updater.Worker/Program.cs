@@ -25,7 +25,7 @@ namespace SYMETRO.Updater.Worker
 
             var currentDir = Application.StartupPath;
 
-            var filePath = currentDir + @"\" + _fileName;
+            var filePath = Path.Combine(currentDir, _fileName);
 
             // 等两秒钟，保证原始文件从内存中释放
             Thread.Sleep(2000);
