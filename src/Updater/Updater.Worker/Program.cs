@@ -14,7 +14,7 @@ namespace SYMETRO.Updater.Worker
 
         private static void Main(string[] args)
         {
-            if (args.Length == 0 || args.Length != 3)
+            if (args.Length != 3)
             {
                 return;
             }
